@@ -223,11 +223,10 @@ namespace EBM
 
 
         /// <summary>
-        /// Sends at once with Weight set to 10 and a new snapshot, whatever the scale reads.
+        /// Sends the current weight at once with a new snapshot.
         /// </summary>
         public void  Send()
         {
-            Weight = 10;
             image = Capture();
             NotifyServer();
         }
