@@ -261,9 +261,13 @@ namespace EBM
 
         private static decimal Parse4(SerialPort sp)
         {
-            // A fixed 19-byte frame is read. Read may return fewer bytes, and the rest stay zero.
+            // A fixed 19-byte frame is read. Read may return fewer bytes, so it reads until all 19
+            // have come.
             var buffer = new byte[19];
-            sp.Read(buffer, 0, 19);
+            for (var count = 0; count < 19;)
+            {
+                count += sp.Read(buffer, count, 19 - count);
+            }
             // Encoding.Default is the system ANSI code page.
             var data = Encoding.Default.GetString(buffer);
             logger.Debug($"原始data:{data}");
@@ -286,7 +290,10 @@ namespace EBM
         public static decimal Parse5(SerialPort sp)
         {
             var buffer = new byte[19];
-            sp.Read(buffer, 0, 19);
+            for (var count = 0; count < 19;)
+            {
+                count += sp.Read(buffer, count, 19 - count);
+            }
             var data = Encoding.Default.GetString(buffer);
             logger.Debug($"原始data:{data}");
             // Same as type 4, but only chars 1-6 are reversed.

@@ -69,6 +69,18 @@ namespace EBM.SerialTests
             Assert.Equal(1.250m, Weigh(frame));
         }
 
+        [Theory]
+        [InlineData(4, "=052.100=052.100=05")]
+        [InlineData(5, "=052.10=052.10=052.")]
+        public void FrameInTwoPartsIsReadWhole(int type, string frame)
+        {
+            Connect(type);
+            Send(frame.Substring(0, 5));
+            Thread.Sleep(300);
+            Assert.Equal(1.250m, Weigh(frame.Substring(5)));
+            Assert.Equal(1.250m, Weigh(frame));
+        }
+
         [Fact]
         public void SignPoundsAndRoundingUp()
         {
