@@ -107,7 +107,9 @@ namespace EBM
                 return false;
             else
             {
-                // The new device is attached to the player, and then both are started.
+                // A device that is still running is stopped first. The new device is attached to
+                // the player, and then both are started.
+                div?.SignalToStop();
                 div = new VideoCaptureDevice(_cameraDevices[index].MonikerString);
                 sourcePlayer.VideoSource = div;
                 div.Start();

@@ -20,6 +20,9 @@ namespace EBM.Tests
             CameraHelper.UpdateCameraDevices();
             Assert.False(CameraHelper.SetCameraDevice(CameraHelper.CameraDevices.Count));
             Assert.True(CameraHelper.SetCameraDevice(0));
+            var first = (VideoCaptureDevice)player.VideoSource;
+            Assert.True(CameraHelper.SetCameraDevice(0));
+            Assert.False(first.IsRunning);
             Assert.True(SpinWait.SpinUntil(() => player.GetCurrentVideoFrame() != null, 5000));
 
             var file = CameraHelper.CaptureImage(folder);
