@@ -254,14 +254,18 @@ namespace EBM
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Window_Closed(object sender, EventArgs e)
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // The window is already closed here. Yes ends the whole process with exit code -1, and
-            // No leaves the process running without it.
+            // Asked before the window closes. Yes ends the whole process with exit code -1, and
+            // No cancels the closing, so the window stays open.
             if (System.Windows.MessageBox.Show("电子秤适配器一旦关闭，当前打开的系统也会关闭，您确定要关闭电子秤适配器吗", "提示", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Asterisk) == System.Windows.MessageBoxResult.Yes)
             {
                 System.Environment.Exit(-1);
 
+            }
+            else
+            {
+                e.Cancel = true;
             }
         }
 
