@@ -46,8 +46,8 @@ namespace EBM
             {
                 int port = -1;
                 // Any text that int.TryParse accepts after trimming is taken as the port, for
-                // example " 8080 ".
-                if (!int.TryParse(TxtPort.Text.Trim(), out port))
+                // example " 8080 ", if it is from 1 to 65535.
+                if (!int.TryParse(TxtPort.Text.Trim(), out port) || port < 1 || port > 65535)
                 {
                     MessageBox.Show("端口号无效");
                 }

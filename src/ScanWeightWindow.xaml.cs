@@ -104,8 +104,9 @@ namespace EBM
                     Weight = weight;
                 }));
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                logger.Error("处理重量失败：" + ex.Message);
             }
         }
 
@@ -292,14 +293,16 @@ namespace EBM
             try
             {
                 // The JPEG file is decoded and encoded again as JPEG before conversion to Base64.
-                System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(file);
-                System.IO.MemoryStream ms = new System.IO.MemoryStream();
-                bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
-                byte[] arr = new byte[ms.Length];
-                ms.Position = 0;
-                ms.Read(arr, 0, (int)ms.Length);
-                ms.Close();
-                return Convert.ToBase64String(arr);
+                using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(file))
+                using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
+                {
+                    bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    byte[] arr = new byte[ms.Length];
+                    ms.Position = 0;
+                    ms.Read(arr, 0, (int)ms.Length);
+                    ms.Close();
+                    return Convert.ToBase64String(arr);
+                }
             }
             catch (Exception)
             {
