@@ -22,7 +22,7 @@ namespace EBM
         /// <summary>
         /// Set by SetCameraDevice. CloseDevice stops it only while it is non-null and running.
         /// </summary>
-        static VideoCaptureDevice div = null;
+        static VideoCaptureDevice device = null;
 
         /// <summary>
         /// 摄像头设备列表
@@ -109,10 +109,10 @@ namespace EBM
             {
                 // A device that is still running is stopped first. The new device is attached to
                 // the player, and then both are started.
-                div?.SignalToStop();
-                div = new VideoCaptureDevice(_cameraDevices[index].MonikerString);
-                sourcePlayer.VideoSource = div;
-                div.Start();
+                device?.SignalToStop();
+                device = new VideoCaptureDevice(_cameraDevices[index].MonikerString);
+                sourcePlayer.VideoSource = device;
+                device.Start();
                 sourcePlayer.Start();
                 return true;
             }
@@ -199,12 +199,12 @@ namespace EBM
         {
             // Only a running device is stopped. The device list is cleared too, so
             // UpdateCameraDevices must run before the next SetCameraDevice.
-            if (div != null && div.IsRunning)
+            if (device != null && device.IsRunning)
             {
 
                 sourcePlayer.Stop();
-                div.SignalToStop();
-                div = null;
+                device.SignalToStop();
+                device = null;
                 _cameraDevices = null;
             }
         }
