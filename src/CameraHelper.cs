@@ -153,7 +153,7 @@ namespace EBM
                 }
                 catch (Exception e)
                 {
-                    logger.Error("拍照失败" + e.Message.ToString());
+                    logger.Error("拍照失败" + e.Message);
                     return null;
                 }
 
