@@ -145,7 +145,7 @@ namespace EBM
                     var image = sourcePlayer.GetCurrentVideoFrame();
                     if (fileName == null)
                         fileName = DateTime.Now.ToString("yyyyMMddHHmmssfff");
-                    var path = System.IO.Path.Combine(filePath, $"{fileName}-cap.jpg");
+                    var path = Path.Combine(filePath, $"{fileName}-cap.jpg");
                     image.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
                     image.Dispose();
                     logger.Debug("拍照成功，存储路径:" + path);

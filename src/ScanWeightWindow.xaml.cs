@@ -259,9 +259,9 @@ namespace EBM
         {
             // Asked before the window closes. Yes ends the whole process with exit code -1, and
             // No cancels the closing, so the window stays open.
-            if (System.Windows.MessageBox.Show("电子秤适配器一旦关闭，当前打开的系统也会关闭，您确定要关闭电子秤适配器吗", "提示", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Asterisk) == System.Windows.MessageBoxResult.Yes)
+            if (MessageBox.Show("电子秤适配器一旦关闭，当前打开的系统也会关闭，您确定要关闭电子秤适配器吗", "提示", MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.Yes)
             {
-                System.Environment.Exit(-1);
+                Environment.Exit(-1);
 
             }
             else
@@ -294,7 +294,7 @@ namespace EBM
             {
                 // The JPEG file is decoded and encoded again as JPEG before conversion to Base64.
                 using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(file))
-                using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
+                using (MemoryStream ms = new MemoryStream())
                 {
                     bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
                     byte[] arr = new byte[ms.Length];
